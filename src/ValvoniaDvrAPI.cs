@@ -866,14 +866,14 @@ namespace EvlaVex
 
         public struct TIDSearch
         {
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
             public char[] SearchTID;
             public SystemTime SearchTime;
         }
 
         public struct TIDSearchReal
         {
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
             public char[] SearchTID;
             public int SearchTime;
         }
@@ -1196,10 +1196,10 @@ namespace EvlaVex
         /// DVRResult return value, so each call needs both checked.
         /// </summary>
         [DllImport("EvlaVex", EntryPoint = "DVRSearchClipFirst")]
-        public static extern DVRResult DVRSearchClipFirst(int SearchHandle, [MarshalAs(UnmanagedType.Struct)] ref SystemTime StartTime, [MarshalAs(UnmanagedType.Struct)] ref SystemTime EndTime, int EntityType, ref DVRIndexClipData Result, [MarshalAs(UnmanagedType.Struct)] ref ClipSearchStatus SearchStatus);
+        public static extern DVRResult DVRSearchClipFirst(int SearchHandle, [MarshalAs(UnmanagedType.Struct)] ref SystemTime StartTime, [MarshalAs(UnmanagedType.Struct)] ref SystemTime EndTime, int EntityType, ref DVRIndexClipData Result, ref ClipSearchStatus SearchStatus);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchClipNext")]
-        public static extern DVRResult DVRSearchClipNext(int SearchHandle, [MarshalAs(UnmanagedType.Struct)] ref DVRIndexClipData Result, [MarshalAs(UnmanagedType.Struct)] ref ClipSearchStatus SearchStatus);
+        public static extern DVRResult DVRSearchClipNext(int SearchHandle, [MarshalAs(UnmanagedType.Struct)] ref DVRIndexClipData Result, ref ClipSearchStatus SearchStatus);
         [DllImport("EvlaVex", EntryPoint = "DVRSearchClipData")]
         public static extern DVRResult DVRSearchClipData(int SearchHandle, int nClipID, int nSMIndex, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResult lpSearchResult);
 

@@ -71,7 +71,7 @@ namespace EvlaVex
 		/// A FOURCC packs four ASCII characters into a UInt32 with the first character in the low
 		/// byte, so 0x59 here is 'Y'.
 		/// </summary>
-		public const UInt32 FOURCC_YUY2 = 0x32555559; // = 844453209,
+		public const UInt32 FOURCC_YUY2 = 0x32595559; // = 844715353,
 		public const uint FOURCC_RGB24 = 0x32424752; // 843204434;
 
 
@@ -101,9 +101,9 @@ namespace EvlaVex
 		[DllImport("ValvoniaDvrDecLib.dll")]
 		public static extern DECResult DVRConvertYUV2RGB([MarshalAs(UnmanagedType.LPArray)] byte[] YUVbuf, [MarshalAs(UnmanagedType.LPArray)] byte[] RGBbuf, int nW, int nH, bool bVerticalFlip);
 		[DllImport("ValvoniaDvrDecLib.dll")]
-		public static extern DECResult DVRConvertYUV2RGB([MarshalAs(UnmanagedType.LPArray)] IntPtr YUVbuf, [MarshalAs(UnmanagedType.LPArray)] byte[] RGBbuf, int nW, int nH, bool bVerticalFlip);
+		public static extern DECResult DVRConvertYUV2RGB(IntPtr YUVbuf, [MarshalAs(UnmanagedType.LPArray)] byte[] RGBbuf, int nW, int nH, bool bVerticalFlip);
 		[DllImport("ValvoniaDvrDecLib.dll")]
-		public static extern DECResult DVRConvertYUV2RGB([MarshalAs(UnmanagedType.LPArray)] IntPtr YUVbuf, [MarshalAs(UnmanagedType.LPArray)] IntPtr RGBbuf, int nW, int nH, bool bVerticalFlip);
+		public static extern DECResult DVRConvertYUV2RGB(IntPtr YUVbuf, IntPtr RGBbuf, int nW, int nH, bool bVerticalFlip);
 		[DllImport("ValvoniaDvrDecLib.dll")]
 		public static extern DECResult DVRConvertYUV2RGB([MarshalAs(UnmanagedType.LPArray)] byte[] YUVbuf, IntPtr RGBbuf, int nW, int nH, bool bVerticalFlip);
 	}
