@@ -1287,9 +1287,9 @@ uint32_t DVRLogExport(int h, int cmd, void *param, void *result)
 }
 
 /* Job 7: recorded image search. */
-#define FOURCC_YUY2 0x32595559u
-#define FOURCC_RGB24 0x32424752u
-#define FOURCC_JPEG 0x4745504Au
+#define FOURCC_YUY2 DVR_FOURCC('Y', 'U', 'Y', '2')
+#define FOURCC_RGB24 DVR_FOURCC('R', 'G', 'B', '2')
+#define FOURCC_JPEG DVR_FOURCC('J', 'P', 'E', 'G')
 
 uint32_t DVRSearchOpen(int h, int *sh)
 {

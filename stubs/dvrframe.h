@@ -11,7 +11,9 @@
 
 #include <stdint.h>
 
-#define DVRFRAME_MAGIC 0x31465856u /* "VXF1", first character in the low byte */
+/* A FOURCC from its four characters, the first in the low byte. */
+#define DVR_FOURCC(a, b, c, d) ((uint32_t)(a) | (uint32_t)(b) << 8 | (uint32_t)(c) << 16 | (uint32_t)(d) << 24)
+#define DVRFRAME_MAGIC DVR_FOURCC('V', 'X', 'F', '1')
 #define DVRFRAME_BOTTOMUP 0x01u
 
 typedef struct {
