@@ -420,22 +420,27 @@ int DVRInitLibrary(int isWindowApp)
     return 1;
 }
 
+/* Ends what a connection holds: its two-way audio program and its buffers. */
+static void release(Conn *c)
+{
+    if (c->twoway > 0) {
+        kill(c->twoway, SIGTERM);
+        waitpid(c->twoway, NULL, 0);
+    }
+    free(c->report);
+    free(c->logsel);
+    free(c->logtext);
+    memset(c, 0, sizeof *c);
+}
+
 void DVRFreeLibrary(void)
 {
-    for (int i = 0; i < MAXCONN; i++) {
-        if (conns[i].twoway > 0) {
-            kill(conns[i].twoway, SIGTERM);
-            waitpid(conns[i].twoway, NULL, 0);
-        }
-        free(conns[i].report);
-        free(conns[i].logsel);
-        free(conns[i].logtext);
-    }
+    for (int i = 0; i < MAXCONN; i++)
+        release(&conns[i]);
     for (int i = 0; i < MAXSEARCH; i++) {
         free(searches[i].enc);
         free(searches[i].dec);
     }
-    memset(conns, 0, sizeof conns);
     memset(searches, 0, sizeof searches);
     ptz_lock = 0;
     monitor_on = 0;
@@ -573,10 +578,7 @@ uint32_t DVRCloseConnection(int h)
             searches[i].handle = 0;
     if (ptz_lock == h)
         ptz_lock = 0;
-    free(c->report);
-    free(c->logsel);
-    free(c->logtext);
-    c->handle = 0;
+    release(c);
     return OK;
 }
 
