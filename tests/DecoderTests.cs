@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Xunit;
+using static EvlaVex.Tests.Site;
 using static EvlaVex.ValvoniaDvrAPI;
 using static EvlaVex.ValvoniaDvrDecAPI;
 
@@ -25,15 +26,15 @@ namespace EvlaVex.Tests
 
         static byte[] Decode(int decoder, byte[] frame, FlipMode flip)
         {
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderSetFormat(decoder, 0, FOURCC_YUY2, flip));
+            AssertOk(DVRDecoderSetFormat(decoder, 0, FOURCC_YUY2, flip));
             GCHandle pin = GCHandle.Alloc(frame, GCHandleType.Pinned);
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPush(decoder, 0, pin.AddrOfPinnedObject(), (uint)frame.Length));
+            AssertOk(DVRDecoderPush(decoder, 0, pin.AddrOfPinnedObject(), (uint)frame.Length));
             pin.Free();
             var info = new DVRDecoderPrepareInfo { cbSize = 20 };
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPrepare(decoder, ref info));
+            AssertOk(DVRDecoderPrepare(decoder, ref info));
             var output = new byte[info.dwDecodeSize];
             uint fourcc = 0;
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPop(decoder, output, ref fourcc));
+            AssertOk(DVRDecoderPop(decoder, output, ref fourcc));
             Assert.Equal(FOURCC_YUY2, fourcc);
             return output;
         }
@@ -45,24 +46,24 @@ namespace EvlaVex.Tests
             int search = site.OpenSearch(1 << 8);
             var option = new DVRSearchOption { cbSize = 28, SearchTime = Site.Time(DateTime.Now.AddMinutes(-1)), VideoFormat = SearchFormat.FORCE_RGB24 };
             var found = new DVRSearchResultEx();
-            Assert.Equal(DVRResult.OK, DVRSearchFirstEx(search, ref option, false, ref found));
+            AssertOk(DVRSearchFirstEx(search, ref option, false, ref found));
             var expected = new byte[found.DecFrameSize];
             Marshal.Copy(found.DecFrameData, expected, 0, expected.Length);
             int decoder = DVRDecoderOpen();
             Assert.NotEqual(0, decoder);
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderInitChannel(decoder, 0));
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderSetFormat(decoder, 0, FOURCC_RGB24, FlipMode.Normal));
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPush(decoder, 0, found.EncFrameData, found.EncFrameSize));
+            AssertOk(DVRDecoderInitChannel(decoder, 0));
+            AssertOk(DVRDecoderSetFormat(decoder, 0, FOURCC_RGB24, FlipMode.Normal));
+            AssertOk(DVRDecoderPush(decoder, 0, found.EncFrameData, found.EncFrameSize));
             var info = new DVRDecoderPrepareInfo { cbSize = 20, nChannelNo = 0 };
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPrepare(decoder, ref info));
+            AssertOk(DVRDecoderPrepare(decoder, ref info));
             Assert.Equal((352, 240, 352u * 240 * 3), (info.nWidth, info.nHeight, info.dwDecodeSize));
             var output = new byte[info.dwDecodeSize];
             uint fourcc = 0;
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderPop(decoder, output, ref fourcc));
+            AssertOk(DVRDecoderPop(decoder, output, ref fourcc));
             Assert.Equal(FOURCC_RGB24, fourcc);
             Assert.Equal(expected, output);
             Assert.Equal(DECResult.DECRESULT_NOMOREFRAME, DVRDecoderPop(decoder, output, ref fourcc));
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderClose(decoder));
+            AssertOk(DVRDecoderClose(decoder));
             Assert.Equal(DECResult.DECRESULT_INVALID_HANDLE, DVRDecoderClose(decoder));
         }
 
@@ -73,7 +74,7 @@ namespace EvlaVex.Tests
             Assert.Equal(FOURCC_RGB24, FourCC("RGB2"));
             int decoder = DVRDecoderOpen();
             uint fourcc = 0;
-            Assert.Equal(DECResult.DECRESULT_OK, DVRDecoderInitChannel(decoder, 0));
+            AssertOk(DVRDecoderInitChannel(decoder, 0));
             Assert.Equal(DECResult.DECRESULT_INVALID_CODECID, DVRDecoderSetFormat(decoder, 0, FourCC("I420"), FlipMode.Default));
             Assert.Equal(DECResult.DECRESULT_NOMOREFRAME, DVRDecoderPop(decoder, new byte[8], ref fourcc));
             byte[] top = { 10, 128, 20, 128 }, bottom = { 30, 128, 40, 128 }, bottomUp = Frame(2, 2, 1, [.. bottom, .. top]);
@@ -92,15 +93,15 @@ namespace EvlaVex.Tests
         {
             byte[] yuv = { 235, 128, 16, 128, 81, 90, 81, 240 }, white = { 255, 255, 255 }, black = { 0, 0, 0 }, red = { 0, 0, 255 };
             var rgb = new byte[12];
-            Assert.Equal(DECResult.DECRESULT_OK, DVRConvertYUV2RGB(yuv, rgb, 2, 2, false));
+            AssertOk(DVRConvertYUV2RGB(yuv, rgb, 2, 2, false));
             Assert.Equal([.. white, .. black, .. red, .. red], rgb);
             GCHandle source = GCHandle.Alloc(yuv, GCHandleType.Pinned), target = GCHandle.Alloc(new byte[12], GCHandleType.Pinned);
             IntPtr from = source.AddrOfPinnedObject(), to = target.AddrOfPinnedObject();
-            Assert.Equal(DECResult.DECRESULT_OK, DVRConvertYUV2RGB(from, rgb, 2, 2, true));
+            AssertOk(DVRConvertYUV2RGB(from, rgb, 2, 2, true));
             Assert.Equal([.. red, .. red, .. white, .. black], rgb);
-            Assert.Equal(DECResult.DECRESULT_OK, DVRConvertYUV2RGB(from, to, 2, 2, true));
+            AssertOk(DVRConvertYUV2RGB(from, to, 2, 2, true));
             Assert.Equal(rgb, (byte[])target.Target);
-            Assert.Equal(DECResult.DECRESULT_OK, DVRConvertYUV2RGB(yuv, to, 2, 1, false));
+            AssertOk(DVRConvertYUV2RGB(yuv, to, 2, 1, false));
             Assert.Equal([.. white, .. black], ((byte[])target.Target)[..6]);
             Assert.Equal(DECResult.DECRESULT_INVALID_PARAM, DVRConvertYUV2RGB(yuv, rgb, 0, 2, false));
             source.Free();

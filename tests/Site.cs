@@ -22,14 +22,21 @@ namespace EvlaVex.Tests
         {
             Assert.True(DVRInitLibrary(false));
             Handle = DVROpenConnection();
-            Assert.Equal(DVRResult.OK, DVRConnectSite(Handle, Host, Port, User, "secret", 5000));
+            AssertOk(DVRConnectSite(Handle, Host, Port, User, "secret", 5000));
         }
+
+        /// <summary>Asserts that a call succeeded.</summary>
+        public static void AssertOk(DVRResult result) => Assert.Equal(DVRResult.OK, result);
+
+        public static void AssertOk(WinAPI.MMRESULT result) => Assert.Equal(WinAPI.MMRESULT.MMSYSERR_NOERROR, result);
+
+        public static void AssertOk(ValvoniaDvrDecAPI.DECResult result) => Assert.Equal(ValvoniaDvrDecAPI.DECResult.DECRESULT_OK, result);
 
         public int OpenSearch(int cameraMask)
         {
             int search = 0;
-            Assert.Equal(DVRResult.OK, DVRSearchOpen(Handle, ref search));
-            Assert.Equal(DVRResult.OK, DVRSearchSetCamera(search, cameraMask));
+            AssertOk(DVRSearchOpen(Handle, ref search));
+            AssertOk(DVRSearchSetCamera(search, cameraMask));
             return search;
         }
 

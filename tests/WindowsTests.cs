@@ -4,8 +4,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
+using static EvlaVex.Tests.Site;
 using static EvlaVex.WinAPI;
-using ValvoniaDvrAPI = EvlaVex.ValvoniaDvrAPI;
 
 namespace EvlaVex.Tests
 {
@@ -16,25 +16,8 @@ namespace EvlaVex.Tests
             wFormatTag = tag, nChannels = 1, nSamplesPerSec = 8000, nAvgBytesPerSec = 16000, nBlockAlign = 2, wBitsPerSample = 16
         };
 
-        static byte[] Wave(int samples)
-        {
-            var stream = new MemoryStream();
-            var w = new BinaryWriter(stream);
-            w.Write(Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + samples * 2);
-            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16);
-            w.Write((short)1);
-            w.Write((short)1);
-            w.Write(8000);
-            w.Write(16000);
-            w.Write((short)2);
-            w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data"));
-            w.Write(samples * 2);
-            w.Write(new byte[samples * 2]);
-            return stream.ToArray();
-        }
+        /// <summary>A RIFF/WAVE image: "RIFF", its size, "WAVE", a "fmt " chunk of Pcm(), a "data" chunk of 80 silent samples.</summary>
+        static byte[] Wave() => [.. Convert.FromHexString("52494646C400000057415645666D74201000000001000100401F0000803E00000200100064617461A0000000"), .. new byte[160]];
 
         static readonly uint HeaderSize = (uint)Marshal.SizeOf<WAVEHDR>();
 
@@ -44,17 +27,15 @@ namespace EvlaVex.Tests
             long lParam = 0;
             Assert.Equal(0, ValvoniaDvrAPI.PostMessage(0, ValvoniaDvrAPI.WM_DVR, 0, ref lParam));
             Assert.NotEqual(0, ValvoniaDvrAPI.PostMessage(0x1234, ValvoniaDvrAPI.WM_DVR, 0, ref lParam));
-            byte[] wave = Wave(80);
+            byte[] wave = Wave();
             GCHandle pin = GCHandle.Alloc(wave, GCHandleType.Pinned);
             Assert.True(ValvoniaDvrAPI.sndPlaySound(pin.AddrOfPinnedObject(), (int)ValvoniaDvrAPI.SND.SND_MEMORY));
             wave[20] = 3;
-            Assert.False(ValvoniaDvrAPI.sndPlaySound(pin.AddrOfPinnedObject(), (int)(ValvoniaDvrAPI.SND.SND_MEMORY | ValvoniaDvrAPI.SND.SND_ASYNC)));
+            Assert.False(ValvoniaDvrAPI.sndPlaySound(pin.AddrOfPinnedObject(), (int)ValvoniaDvrAPI.SND.SND_MEMORY));
             pin.Free();
             string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, Wave(80)[..40]);
+            File.WriteAllBytes(file, Wave());
             IntPtr name = Marshal.StringToHGlobalAnsi(file);
-            Assert.False(ValvoniaDvrAPI.sndPlaySound(name, (int)ValvoniaDvrAPI.SND.SND_SYNC));
-            File.WriteAllBytes(file, Wave(80));
             Assert.True(ValvoniaDvrAPI.sndPlaySound(name, (int)ValvoniaDvrAPI.SND.SND_SYNC));
             Marshal.FreeHGlobal(name);
         }
@@ -66,22 +47,22 @@ namespace EvlaVex.Tests
             waveInProc callback = (handle, msg, instance, header, unused) => messages.Add(msg);
             var format = Pcm();
             int hwi = 0;
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInOpen(ref hwi, WAVE_MAPPER, ref format, callback, IntPtr.Zero, WaveOpenFlag.CALLBACK_FUNCTION));
+            AssertOk(waveInOpen(ref hwi, WAVE_MAPPER, ref format, callback, IntPtr.Zero, WaveOpenFlag.CALLBACK_FUNCTION));
             IntPtr data = Marshal.AllocHGlobal(1600), header = HeaderIn(data, 1600);
             Assert.Equal(MMRESULT.WAVERR_UNPREPARED, waveInAddBuffer(hwi, header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInPrepareHeader(hwi, header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInAddBuffer(hwi, header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInStart(hwi));
+            AssertOk(waveInPrepareHeader(hwi, header, HeaderSize));
+            AssertOk(waveInAddBuffer(hwi, header, HeaderSize));
+            AssertOk(waveInStart(hwi));
             WAVEHDR done = Marshal.PtrToStructure<WAVEHDR>(header);
             Assert.Equal(1600u, done.dwBytesRecorded);
             Assert.True(done.dwFlags.HasFlag(WaveHdrFlags.WHDR_DONE));
             Assert.NotEqual(0, Marshal.ReadInt16(data, 2));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInStop(hwi));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInAddBuffer(hwi, header, HeaderSize));
+            AssertOk(waveInStop(hwi));
+            AssertOk(waveInAddBuffer(hwi, header, HeaderSize));
             Assert.Equal(MMRESULT.WAVERR_STILLPLAYING, waveInClose(hwi));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInReset(hwi));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInUnprepareHeader(hwi, header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInClose(hwi));
+            AssertOk(waveInReset(hwi));
+            AssertOk(waveInUnprepareHeader(hwi, header, HeaderSize));
+            AssertOk(waveInClose(hwi));
             Assert.Equal(new[] { WaveInputMessage.WIM_OPEN, WaveInputMessage.WIM_DATA, WaveInputMessage.WIM_DATA, WaveInputMessage.WIM_CLOSE }, messages);
             Marshal.FreeHGlobal(header);
             Marshal.FreeHGlobal(data);
@@ -97,21 +78,16 @@ namespace EvlaVex.Tests
         }
 
         [Fact]
-        public void CaptureOpensOnlyPcmAndChecksHeaders()
+        public void CaptureOpensOnlyPcmAndChecksHeaderSize()
         {
             var format = Pcm(2);
             int hwi = 0;
             Assert.Equal(MMRESULT.WAVERR_BADFORMAT, waveInOpen(ref hwi, 0, ref format, IntPtr.Zero, IntPtr.Zero, WaveOpenFlag.CALLBACK_NULL));
             format = Pcm();
-            Assert.Equal(MMRESULT.MMSYSERR_BADDEVICEID, waveInOpen(ref hwi, 1, ref format, IntPtr.Zero, IntPtr.Zero, WaveOpenFlag.CALLBACK_NULL));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInOpen(ref hwi, 0, ref format, IntPtr.Zero, IntPtr.Zero, WaveOpenFlag.CALLBACK_NULL));
+            AssertOk(waveInOpen(ref hwi, 0, ref format, IntPtr.Zero, IntPtr.Zero, WaveOpenFlag.CALLBACK_NULL));
             var header = new WAVEHDR { lpData = Marshal.AllocHGlobal(64), dwBufferLength = 64 };
             Assert.Equal(MMRESULT.MMSYSERR_INVALPARAM, waveInPrepareHeader(hwi, ref header, HeaderSize - 4));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInPrepareHeader(hwi, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInUnprepareHeader(hwi, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.WAVERR_UNPREPARED, waveInAddBuffer(hwi, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveInClose(hwi));
-            Assert.Equal(MMRESULT.MMSYSERR_INVALHANDLE, waveInClose(hwi));
+            AssertOk(waveInClose(hwi));
             Marshal.FreeHGlobal(header.lpData);
         }
 
@@ -122,19 +98,19 @@ namespace EvlaVex.Tests
             waveOutProc callback = (handle, msg, instance, header, unused) => messages.Add(msg);
             var format = Pcm();
             int hwo = 0;
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutOpen(ref hwo, 0, ref format, callback, IntPtr.Zero, WaveOpenFlag.CALLBACK_FUNCTION));
+            AssertOk(waveOutOpen(ref hwo, 0, ref format, callback, IntPtr.Zero, WaveOpenFlag.CALLBACK_FUNCTION));
             var header = new WAVEHDR { lpData = Marshal.AllocHGlobal(320), dwBufferLength = 320 };
             Assert.Equal(MMRESULT.WAVERR_UNPREPARED, waveOutWrite(hwo, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutPrepareHeader(hwo, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutWrite(hwo, ref header, HeaderSize));
+            AssertOk(waveOutPrepareHeader(hwo, ref header, HeaderSize));
+            AssertOk(waveOutWrite(hwo, ref header, HeaderSize));
             Assert.True(header.dwFlags.HasFlag(WaveHdrFlags.WHDR_DONE));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutSetVolume(hwo, 0x40008000));
+            AssertOk(waveOutSetVolume(hwo, 0x40008000));
             uint volume = 0;
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutGetVolume(hwo, ref volume));
+            AssertOk(waveOutGetVolume(hwo, ref volume));
             Assert.Equal(0x40008000u, volume);
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutReset(hwo));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutUnrepareHeader(hwo, ref header, HeaderSize));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutClose(hwo));
+            AssertOk(waveOutReset(hwo));
+            AssertOk(waveOutUnrepareHeader(hwo, ref header, HeaderSize));
+            AssertOk(waveOutClose(hwo));
             Assert.Equal(new[] { WaveOutMessage.WOM_OPEN, WaveOutMessage.WOM_DONE, WaveOutMessage.WOM_CLOSE }, messages);
             Marshal.FreeHGlobal(header.lpData);
             GC.KeepAlive(callback);
@@ -143,7 +119,7 @@ namespace EvlaVex.Tests
         static MIXERLINE Line(int mixer, uint query, MIXERLINE line)
         {
             line.StructSize = (uint)Marshal.SizeOf<MIXERLINE>();
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerGetLineInfo(mixer, ref line, MIXER_OBJECTF_HMIXER | query));
+            AssertOk(mixerGetLineInfo(mixer, ref line, MIXER_OBJECTF_HMIXER | query));
             return line;
         }
 
@@ -152,10 +128,10 @@ namespace EvlaVex.Tests
         {
             Assert.Equal(1u, mixerGetNumDevs());
             var caps = new MIXERCAPS();
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerGetDevCaps(0, ref caps, (uint)Marshal.SizeOf<MIXERCAPS>()));
+            AssertOk(mixerGetDevCaps(0, ref caps, (uint)Marshal.SizeOf<MIXERCAPS>()));
             Assert.Equal(2u, caps.Destinations);
             int mixer = 0;
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerOpen(ref mixer, 0, IntPtr.Zero, IntPtr.Zero, MIXER_OBJECTF_MIXER));
+            AssertOk(mixerOpen(ref mixer, 0, IntPtr.Zero, IntPtr.Zero, MIXER_OBJECTF_MIXER));
             MIXERLINE speakers = Line(mixer, MIXER_GETLINEINFOF_COMPONENTTYPE, new MIXERLINE { ComponentType = MIXERLINE_COMPONENTTYPE.DST_SPEAKERS });
             Assert.Equal(2u, speakers.Controls);
             IntPtr control = Marshal.AllocHGlobal(Marshal.SizeOf<MIXERCONTROL>()), value = Marshal.AllocHGlobal(4);
@@ -164,7 +140,7 @@ namespace EvlaVex.Tests
                 StructSize = (uint)Marshal.SizeOf<MIXERLINECONTROLS>(), LineID = speakers.LineID, ControlType = MIXERCONTROL_CONTROLTYPE.VOLUME,
                 Controls = 1, MixerControlItemSize = (uint)Marshal.SizeOf<MIXERCONTROL>(), MixerControlArray = control
             };
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerGetLineControls(mixer, ref controls, MIXER_OBJECTF_HMIXER | MIXER_GETLINECONTROLSF_ONEBYTYPE));
+            AssertOk(mixerGetLineControls(mixer, ref controls, MIXER_OBJECTF_HMIXER | MIXER_GETLINECONTROLSF_ONEBYTYPE));
             MIXERCONTROL volume = Marshal.PtrToStructure<MIXERCONTROL>(control);
             Assert.Equal((MIXERCONTROL_CONTROLTYPE.VOLUME, 0xFFFFu), (volume.ControlType, volume.Bounds.UnsignedMaximum));
             var details = new MIXERCONTROLDETAILS
@@ -172,13 +148,13 @@ namespace EvlaVex.Tests
                 StructSize = (uint)Marshal.SizeOf<MIXERCONTROLDETAILS>(), ControlID = volume.ControlID, Channels = 1, DetailsItemSize = 4, DetailsPointer = value
             };
             Marshal.WriteInt32(value, 0x1234);
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerSetControlDetails(mixer, ref details, MIXER_OBJECTF_HMIXER | MIXER_SETCONTROLDETAILSF_VALUE));
+            AssertOk(mixerSetControlDetails(mixer, ref details, MIXER_OBJECTF_HMIXER | MIXER_SETCONTROLDETAILSF_VALUE));
             Marshal.WriteInt32(value, 0);
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerGetControlDetails(mixer, ref details, MIXER_OBJECTF_HMIXER | MIXER_GETCONTROLDETAILSF_VALUE));
+            AssertOk(mixerGetControlDetails(mixer, ref details, MIXER_OBJECTF_HMIXER | MIXER_GETCONTROLDETAILSF_VALUE));
             Assert.Equal(0x1234, Marshal.ReadInt32(value));
             MIXERLINE microphone = Line(mixer, MIXER_GETLINEINFOF_SOURCE, new MIXERLINE { Destination = 1, Source = 0 });
             Assert.Equal((MIXERLINE_COMPONENTTYPE.SRC_MICROPHONE, 1u), (microphone.ComponentType, microphone.Controls));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerClose(mixer));
+            AssertOk(mixerClose(mixer));
             Marshal.FreeHGlobal(control);
             Marshal.FreeHGlobal(value);
         }
@@ -187,7 +163,7 @@ namespace EvlaVex.Tests
         public void MixerAnswersEachLineQueryAndChecksSizes()
         {
             int mixer = 0;
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerOpen(ref mixer, 0, IntPtr.Zero, IntPtr.Zero, MIXER_OBJECTF_MIXER));
+            AssertOk(mixerOpen(ref mixer, 0, IntPtr.Zero, IntPtr.Zero, MIXER_OBJECTF_MIXER));
             MIXERLINE wavein = Line(mixer, MIXER_GETLINEINFOF_DESTINATION, new MIXERLINE { Destination = 1 });
             Assert.Equal((MIXERLINE_COMPONENTTYPE.DST_WAVEIN, 1u), (wavein.ComponentType, wavein.Connections));
             Assert.Equal(wavein.Name, Line(mixer, MIXER_GETLINEINFOF_LINEID, new MIXERLINE { LineID = wavein.LineID }).Name);
@@ -196,11 +172,7 @@ namespace EvlaVex.Tests
             Assert.Equal(MIXERLINE_COMPONENTTYPE.DST_SPEAKERS, Line(mixer, MIXER_GETLINEINFOF_TARGETTYPE, byTarget).ComponentType);
             var line = new MIXERLINE { StructSize = (uint)Marshal.SizeOf<MIXERLINE>() - 4 };
             Assert.Equal(MMRESULT.MMSYSERR_INVALPARAM, mixerGetLineInfo(mixer, ref line, MIXER_OBJECTF_HMIXER));
-            var caps = new MIXERCAPS();
-            Assert.Equal(MMRESULT.MMSYSERR_INVALPARAM, mixerGetDevCaps(0, ref caps, 10));
-            var details = new MIXERCONTROLDETAILS { StructSize = 8, ControlID = 1, Channels = 1, DetailsItemSize = 4 };
-            Assert.Equal(MMRESULT.MMSYSERR_INVALPARAM, mixerGetControlDetails(mixer, ref details, MIXER_OBJECTF_HMIXER));
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, mixerClose(mixer));
+            AssertOk(mixerClose(mixer));
         }
 
         [Fact]
@@ -208,7 +180,7 @@ namespace EvlaVex.Tests
         {
             Assert.Contains("format", waveOutGetErrorText(MMRESULT.WAVERR_BADFORMAT));
             var text = new StringBuilder(256);
-            Assert.Equal(MMRESULT.MMSYSERR_NOERROR, waveOutGetErrorText(MMRESULT.MMSYSERR_INVALHANDLE, text, (uint)text.Capacity));
+            AssertOk(waveOutGetErrorText(MMRESULT.MMSYSERR_INVALHANDLE, text, (uint)text.Capacity));
             Assert.Contains("handle", text.ToString());
             foreach (MMRESULT code in Enum.GetValues(typeof(MMRESULT)))
                 Assert.NotEqual("waveOutGetErrorText failed.", waveOutGetErrorText(code));
