@@ -1650,12 +1650,13 @@ static int clip_type_ok(int type)
     return type == 1 || type == 2 || type == 3 || type == 4 || type == 5 || type == 6 || type == 10 || type == 11;
 }
 
+/* Every alarm is a sensor event, so only All and the sensor types find clips. */
 static uint32_t clip_next(Search *s, DVRIndexClipData *d, int *status)
 {
-    for (int i = 0; i < nalarm; i++) {
+    int sensor_kind = s->cliptype == 1 || s->cliptype == 2 || s->cliptype == 10 || s->cliptype == 6;
+    for (int i = 0; sensor_kind && i < nalarm; i++) {
         Alarm *a = &alarms[i];
-        int sensor_kind = s->cliptype == 1 || s->cliptype == 2 || s->cliptype == 10 || s->cliptype == 6;
-        if (a->id <= s->clipi || a->t < s->clipfrom || a->t > s->clipto || !sensor_kind)
+        if (a->id <= s->clipi || a->t < s->clipfrom || a->t > s->clipto)
             continue;
         memset(d, 0, sizeof *d);
         d->nIndexID = a->id;
@@ -2178,6 +2179,7 @@ uint32_t DVRTwowayAudioStart(int h, const char *path, int app)
     struct stat st;
     char port[16];
     char *argv[4];
+    pid_t pid;
     (void)app;
     if (r != OK)
         return r;
@@ -2190,7 +2192,10 @@ uint32_t DVRTwowayAudioStart(int h, const char *path, int app)
     argv[1] = c->host;
     argv[2] = port;
     argv[3] = NULL;
-    return posix_spawn(&c->twoway, path, NULL, NULL, argv, environ) ? OperationFail : OK;
+    if (posix_spawn(&pid, path, NULL, NULL, argv, environ))
+        return OperationFail;
+    c->twoway = pid;
+    return OK;
 }
 
 uint32_t DVRTwowayAudioStop(int h)
@@ -2228,7 +2233,7 @@ uint32_t DVRHealthCheckRun(int h, const char *ip, int port, const char *user, co
     format_time(t0, a, sizeof a);
     format_time(now, b, sizeof b);
     free(c->report);
-    c->report = malloc(256 + NCAM * 96);
+    c->report = malloc(strlen(ip) + strlen(user) + 128 + NCAM * 128);
     len = sprintf(c->report, "Health check of %s:%d for %s\nFrom %s to %s\n", ip, port, user, a, b);
     for (int i = 0; i < NCAM; i++)
         len += sprintf(c->report + len, "Camera %02d (%s): signal OK, recorded %ld seconds\n", i + 1, cams[i].set.name,
