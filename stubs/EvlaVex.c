@@ -617,8 +617,8 @@ uint32_t DVRGetSiteInfo(int h, DVRSiteInfo *si)
     struct tm tm;
     if (r != OK)
         return r;
-    localtime_r(&now, &tm);
     tzset();
+    localtime_r(&now, &tm);
     memset(si, 0, sizeof *si);
     si->cbSize = sizeof *si;
     snprintf(si->szHost, sizeof si->szHost, "%s", c->host);
