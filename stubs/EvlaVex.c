@@ -223,13 +223,19 @@ static void format_time(time_t t, char *out, size_t n)
     strftime(out, n, "%Y-%m-%d %H:%M:%S", &tm);
 }
 
+/* Makes room in a full list of records by dropping its oldest. */
+static void make_room(void *items, int *count, int max, size_t size)
+{
+    if (*count == max) {
+        memmove(items, (char *)items + size, size * (max - 1));
+        (*count)--;
+    }
+}
+
 static void add_log(int type, const char *fmt, ...)
 {
     va_list ap;
-    if (nlog == MAXLOG) {
-        memmove(logs, logs + 1, sizeof(LogRec) * (MAXLOG - 1));
-        nlog--;
-    }
+    make_room(logs, &nlog, MAXLOG, sizeof(LogRec));
     logs[nlog].t = time(NULL);
     logs[nlog].type = type;
     va_start(ap, fmt);
@@ -974,10 +980,7 @@ static void save_alarm(const Alarm *a)
 static void raise_alarm(Conn *c, int sensor)
 {
     Alarm *a;
-    if (nalarm == MAXALARM) {
-        memmove(alarms, alarms + 1, sizeof(Alarm) * (MAXALARM - 1));
-        nalarm--;
-    }
+    make_room(alarms, &nalarm, MAXALARM, sizeof(Alarm));
     a = &alarms[nalarm++];
     a->id = next_alarm_id++;
     a->camera = a->sensor = sensor;
@@ -1054,10 +1057,7 @@ uint32_t DVRSetTransactionID(int h, const char *tid, DVRTransaction *t)
         return r;
     if (!tid || !*tid || strlen(tid) >= sizeof tids[0].tid)
         return InvalidParam;
-    if (ntid == MAXTID) {
-        memmove(tids, tids + 1, sizeof(Tid) * (MAXTID - 1));
-        ntid--;
-    }
+    make_room(tids, &ntid, MAXTID, sizeof(Tid));
     strcpy(tids[ntid].tid, tid);
     tids[ntid].t = time(NULL);
     if (t) {
