@@ -6,7 +6,8 @@
  * frame is a test pattern computed from the camera number and its second.
  * Left out: the network (no sockets), drawing (no window system), the maker's codecs (encoded
  * frames use the stand-ins' own format, dvrframe.h), and the int-typed callbacks and addresses
- * of 32-bit processes: 0 there means none, any other value is refused as InvalidParam.
+ * of 32-bit processes: 0 there means none, any other value is refused as InvalidParam. DVRStartLive
+ * is the exception: its int and delegate overloads share one entry point, so there only 0 is safe.
  * Conventions of this stand-in, where the declarations leave a choice:
  *  - DVRGetLiveImage reads *size as the buffer's length and writes the image's size back.
  *  - DVRSearchGetStatusInDay writes 24 bytes, one per hour: 0x01 recorded, 0x02 an alarm event.
@@ -17,6 +18,7 @@
  *  - DVRTwowayAudioStart runs szExePath with the site's host and port as its two arguments.
  */
 #include <errno.h>
+#include <libgen.h>
 #include <math.h>
 #include <signal.h>
 #include <spawn.h>
@@ -426,13 +428,24 @@ int DVRInitLibrary(int isWindowApp)
     return 1;
 }
 
+/* Reaps the program if it has ended, so that only a running one is signalled. */
+static int running(pid_t pid)
+{
+    return pid > 0 && waitpid(pid, NULL, WNOHANG) == 0;
+}
+
+static void stop_program(pid_t pid)
+{
+    if (running(pid)) {
+        kill(pid, SIGTERM);
+        waitpid(pid, NULL, 0);
+    }
+}
+
 /* Ends what a connection holds: its two-way audio program and its buffers. */
 static void release(Conn *c)
 {
-    if (c->twoway > 0) {
-        kill(c->twoway, SIGTERM);
-        waitpid(c->twoway, NULL, 0);
-    }
+    stop_program(c->twoway);
     free(c->report);
     free(c->logsel);
     free(c->logtext);
@@ -1071,13 +1084,15 @@ uint32_t DVRSetTransactionID(int h, const char *tid, DVRTransaction *t)
 uint32_t DVRAlarmMonitorStart(int port, const char *save, const char *db, int cb, int inst)
 {
     struct stat st;
+    char dir[sizeof monitor_db];
     (void)inst;
     if (!loaded)
         return ModuleNotLoaded;
     if (monitor_on)
         return AlreadyInUse;
     if (port <= 0 || port > 65535 || cb != 0 || !save || stat(save, &st) || !S_ISDIR(st.st_mode) || !db || !*db
-        || strlen(save) >= sizeof monitor_save || strlen(db) >= sizeof monitor_db)
+        || strlen(save) >= sizeof monitor_save || strlen(db) >= sizeof monitor_db
+        || stat(dirname(strcpy(dir, db)), &st) || !S_ISDIR(st.st_mode))
         return InvalidParam;
     strcpy(monitor_save, save);
     strcpy(monitor_db, db);
@@ -2031,7 +2046,8 @@ uint32_t DVRPanTiltAbsoluteSet(int h, const DVRAbsolutePTZ *a)
     uint32_t r = ptz(h, &cam);
     if (r != OK)
         return r;
-    if (!a || (a->dwSetFlag & ~0x0f) || a->dwPanPos >= 360 || a->dwTiltPos > 90 || a->dwZoomPos > 100 || a->dwFocusPos > 100)
+    if (!a || (a->dwSetFlag & ~0x0f) || (a->dwSetFlag & 1 && a->dwPanPos >= 360) || (a->dwSetFlag & 2 && a->dwTiltPos > 90)
+        || (a->dwSetFlag & 4 && a->dwZoomPos > 100) || (a->dwSetFlag & 8 && a->dwFocusPos > 100))
         return InvalidParam;
     if (a->dwSetFlag & 1)
         cam->pan = a->dwPanPos;
@@ -2167,11 +2183,6 @@ uint32_t DVRVoiceTalkSend(int h, const DVRVoiceTalkSendParam *p)
 /* Job 14: two-way audio runs a program of the caller's. */
 extern char **environ;
 
-static int running(pid_t pid)
-{
-    return pid > 0 && waitpid(pid, NULL, WNOHANG) == 0;
-}
-
 uint32_t DVRTwowayAudioStart(int h, const char *path, int app)
 {
     Conn *c;
@@ -2206,8 +2217,7 @@ uint32_t DVRTwowayAudioStop(int h)
         return r;
     if (c->twoway <= 0)
         return NotStarted;
-    kill(c->twoway, SIGTERM);
-    waitpid(c->twoway, NULL, 0);
+    stop_program(c->twoway);
     c->twoway = 0;
     return OK;
 }
