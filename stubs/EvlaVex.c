@@ -419,7 +419,7 @@ static uint32_t copy_image(uint8_t *img, unsigned long size, uint8_t *buf, int c
     return OK;
 }
 
-/* Job 1: SDK start and device detection. */
+/* SDK start and device detection. */
 int DVRInitLibrary(int isWindowApp)
 {
     (void)isWindowApp;
@@ -524,7 +524,7 @@ uint32_t DVRDeviceAutoDetect(const char *ip, uint16_t port, DVRDeviceInfo *info)
     return OK;
 }
 
-/* Job 2: connection. */
+/* Connection. */
 int DVROpenConnection2(int type)
 {
     if (!loaded || (type != -1 && !DVRCheckDevice(type)))
@@ -621,7 +621,7 @@ void DVRSetInstallCode(int h, int code, int sub)
     }
 }
 
-/* Job 3: site and camera information. */
+/* Site and camera information. */
 static void tz_name(int16_t *dst, const char *src)
 {
     for (int i = 0; i < 31 && src && src[i]; i++)
@@ -754,7 +754,7 @@ uint32_t DVRGetHardwareInfo(int h, DVRHardwareInfo *hw)
     return OK;
 }
 
-/* Job 4: live video. */
+/* Live video. */
 static int live_res(Conn *c, int cam)
 {
     return c->trans[cam] >= 0 ? c->trans[cam] : cams[cam].set.res;
@@ -921,7 +921,7 @@ uint32_t DVRSetLiveTransResolution(int h, int cam, int res)
     return OK;
 }
 
-/* Job 5: remote control. */
+/* Remote control. */
 static uint32_t log_control(int h, int bad, int type, const char *what, int value)
 {
     Conn *c;
@@ -1045,7 +1045,7 @@ uint32_t DVRQueryDevice(int h, int cmd, int size, char *data)
     return OK;
 }
 
-/* Job 6: alarms. */
+/* Alarms. */
 uint32_t DVRGetAlarmInfo(int h, DVRTransaction *t)
 {
     Conn *c;
@@ -1110,7 +1110,7 @@ uint32_t DVRAlarmMonitorStop(void)
     return OK;
 }
 
-/* Job 11: remote setup, on a copy of the settings that Apply puts in force. */
+/* Remote setup, on a copy of the settings that Apply puts in force. */
 static uint32_t setup_session(int h, Conn **c)
 {
     uint32_t r = site(h, c);
@@ -1237,7 +1237,7 @@ uint32_t DVRSetupCommand(int h, int kind, int cmd, int addr)
     return OK;
 }
 
-/* Job 12: log export. */
+/* Log export. */
 static uint32_t log_open(Conn *c, const LogOpen *p, LogOpenResult *res)
 {
     time_t from, to;
@@ -1303,7 +1303,7 @@ uint32_t DVRLogExport(int h, int cmd, void *param, void *result)
     return OK;
 }
 
-/* Job 7: recorded image search. */
+/* Recorded image search. */
 #define FOURCC_YUY2 DVR_FOURCC('Y', 'U', 'Y', '2')
 #define FOURCC_RGB24 DVR_FOURCC('R', 'G', 'B', '2')
 #define FOURCC_JPEG DVR_FOURCC('J', 'P', 'E', 'G')
@@ -1659,7 +1659,7 @@ uint32_t DVRSearchTransactionID(int sh, TIDSearch tid, DVRSearchResult *r)
     return SearchNoFile;
 }
 
-/* Job 8: event clip search over the alarms. */
+/* Event clip search over the alarms. */
 static int clip_type_ok(int type)
 {
     return type == 1 || type == 2 || type == 3 || type == 4 || type == 5 || type == 6 || type == 10 || type == 11;
@@ -1741,7 +1741,7 @@ uint32_t DVRSearchClipData(int sh, int clip, int index, DVRSearchResult *r)
     return InvalidParam;
 }
 
-/* Job 9: recorded audio, one-second blocks of 8 kHz mono 16-bit PCM a channel. */
+/* Recorded audio, one-second blocks of 8 kHz mono 16-bit PCM a channel. */
 static void tone(int ch, time_t t, int16_t *out, int samples)
 {
     double amp = 2000 + (t % 10) * 1000, f = 440 + 110 * ch;
@@ -1815,7 +1815,7 @@ uint32_t DVRSearchGetAudioData(int sh, int16_t *buf)
     return OK;
 }
 
-/* Job 10: PTZ, on the camera that DVRPanTiltCameraSelect chose; pan in degrees 0..359, tilt
+/* PTZ, on the camera that DVRPanTiltCameraSelect chose; pan in degrees 0..359, tilt
  * 0..90, zoom, focus and iris 0..100. A lock keeps other handles' PTZ calls out. */
 static uint32_t ptz(int h, Camera **cam)
 {
@@ -2060,7 +2060,7 @@ uint32_t DVRPanTiltAbsoluteSet(int h, const DVRAbsolutePTZ *a)
     return OK;
 }
 
-/* Job 13: voice chat. Capturing a target hands over one second of its channel's audio. */
+/* Voice chat. Capturing a target hands over one second of its channel's audio. */
 static uint32_t voice(int h, Conn **c, const DVRVoiceTarget *t)
 {
     uint32_t r = site(h, c);
@@ -2180,7 +2180,7 @@ uint32_t DVRVoiceTalkSend(int h, const DVRVoiceTalkSendParam *p)
     return !p->lpPCMData || !p->dwPCMSize || p->dwPCMSize % 2 ? InvalidParam : OK;
 }
 
-/* Job 14: two-way audio runs a program of the caller's. */
+/* Two-way audio runs a program of the caller's. */
 extern char **environ;
 
 uint32_t DVRTwowayAudioStart(int h, const char *path, int app)
@@ -2222,7 +2222,7 @@ uint32_t DVRTwowayAudioStop(int h)
     return OK;
 }
 
-/* Job 15: health check of the site named, from pCheckFrom or from the first frame. */
+/* Health check of the site named, from pCheckFrom or from the first frame. */
 uint32_t DVRHealthCheckRun(int h, const char *ip, int port, const char *user, const char *pass, const SYSTEMTIME *from, uint32_t *size)
 {
     Conn *c = find_conn(h);
