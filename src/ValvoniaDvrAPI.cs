@@ -98,7 +98,7 @@ namespace EvlaVex
         /// the monitor runs.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        public delegate void AlarmCallBackDelegate(IntPtr AlarmData, int CallbackInsatance);
+        public delegate void AlarmCallBackDelegate(IntPtr AlarmData, int CallbackInstance);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         public delegate void VoiceChatCallBackDelegate(IntPtr handle, VoiceChatEvent audioEvent, IntPtr audioEventData, IntPtr customParam);
@@ -1108,7 +1108,7 @@ namespace EvlaVex
         public static extern DVRResult DVRControlDevice(int Handle, int nControlCmd, string pControlData);
 
         [DllImport("EvlaVex", EntryPoint = "DVRQueryDevice")]
-        public static extern DVRResult DVRQueryDevice(int Handle, int nQueryCmd, int nArg, IntPtr pQuerylData);
+        public static extern DVRResult DVRQueryDevice(int Handle, int nQueryCmd, int nArg, IntPtr pQueryData);
 
         [DllImport("EvlaVex", EntryPoint = "DVRGetAlarmInfo")]
         public static extern DVRResult DVRGetAlarmInfo(int Handle, [MarshalAs(UnmanagedType.Struct)] ref DVRTransaction DVRTrans);
@@ -1146,7 +1146,7 @@ namespace EvlaVex
         public static extern DVRResult DVRSearchOpen(int Handle, ref int lpSearchHandle);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchClose")]
-        public static extern DVRResult DVRSearchClose(int Handle);
+        public static extern DVRResult DVRSearchClose(int SearchHandle);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchSetCamera")]
         public static extern DVRResult DVRSearchSetCamera(int SearchHandle, int dwCamera);
@@ -1161,13 +1161,13 @@ namespace EvlaVex
         public static extern DVRResult DVRSearchFirst(int SearchHandle, ref SystemTime ADateTime, bool bBackward, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResult SearchResult);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchNext")]
-        public static extern DVRResult DVRSearchNext(int SearchHandle, bool Backword, int Skip, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResult lpSearchResult);
+        public static extern DVRResult DVRSearchNext(int SearchHandle, bool bBackward, int Skip, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResult lpSearchResult);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchFirstEx")]
         public static extern DVRResult DVRSearchFirstEx(int SearchHandle, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchOption SearchOption, bool bBackward, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResultEx SearchResult);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchNextEx")]
-        public static extern DVRResult DVRSearchNextEx(int SearchHandle, bool Backword, int Skip, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResultEx lpSearchResult);
+        public static extern DVRResult DVRSearchNextEx(int SearchHandle, bool bBackward, int Skip, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchResultEx lpSearchResult);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchFirstAudio")]
         public static extern DVRResult DVRSearchFirstAudio(int SearchHandle, int Channel, ref SystemTime ADateTime, [MarshalAs(UnmanagedType.Struct)] ref DVRSearchAudioResult lpSearchAudioResult);
@@ -1219,13 +1219,13 @@ namespace EvlaVex
         public static extern DVRResult DVRSearchGetStatusInDay(int SearchHandle, int nYear, int nMonth, int nDay, IntPtr pSearchResult);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchGetTransResolution")]
-        public static extern DVRResult DVRSearchGetTransResolution(int SearchHandle, int nCameral, ref int nResolution);
+        public static extern DVRResult DVRSearchGetTransResolution(int SearchHandle, int nCamera, ref int nResolution);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSearchSetTransResolution")]
-        public static extern DVRResult DVRSearchSetTransResolution(int SearchHandle, int nCameral, int nResolution);
+        public static extern DVRResult DVRSearchSetTransResolution(int SearchHandle, int nCamera, int nResolution);
 
         [DllImport("EvlaVex", EntryPoint = "DVRPanTiltLock")]
-        public static extern DVRResult DVRPanTiltLock(int SearchHandle);
+        public static extern DVRResult DVRPanTiltLock(int Handle);
 
         [DllImport("EvlaVex", EntryPoint = "DVRPanTiltUnLock")]
         public static extern DVRResult DVRPanTiltUnLock(int Handle);
@@ -1305,10 +1305,10 @@ namespace EvlaVex
         public static extern DVRResult DVRSetupApply(int Handle);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSetupGet")]
-        public static extern DVRResult DVRSetupGet(int Handle, int nSetupKing, IntPtr setupArg, IntPtr setupValue);
+        public static extern DVRResult DVRSetupGet(int Handle, int nSetupKind, IntPtr setupArg, IntPtr setupValue);
 
         [DllImport("EvlaVex", EntryPoint = "DVRSetupSet")]
-        public static extern DVRResult DVRSetupSet(int Handle, int nSetupKing, IntPtr setupArg, IntPtr setupValue);
+        public static extern DVRResult DVRSetupSet(int Handle, int nSetupKind, IntPtr setupArg, IntPtr setupValue);
 
         /// <summary>
         /// Parameters and results travel as IntPtr. The caller copies a struct into unmanaged
