@@ -1297,10 +1297,6 @@ namespace EvlaVex
         [DllImport("EvlaVex", EntryPoint = "DVRSetupEnd")]
         public static extern DVRResult DVRSetupEnd(int Handle);
 
-        /// <summary>
-        /// From here on the library name has different letter case. Windows file names ignore case,
-        /// so these imports load the same DLL as the ones above.
-        /// </summary>
         [DllImport("EvlaVex", EntryPoint = "DVRSetupApply")]
         public static extern DVRResult DVRSetupApply(int Handle);
 
