@@ -244,7 +244,7 @@ namespace EvlaVex
 
     #endregion
 
-    #region MIXER MIXER
+    #region MIXER
     private const int MAXERRORLENGTH = 256;
 
     // mixer flag values
